@@ -92,7 +92,7 @@ namespace TaggerSharp
                 {GetPrototype(ComposersSortOptions), "ComposersSort (comma-delimited list)", v => this.Parse(Tag.ComposersSort, v, cs => Tag.ComposersSort = ParseList(cs))},
                 {GetPrototype(ConductorOptions), v => this.Parse(Tag.Conductor, v, c => Tag.Conductor = c)},
                 {GetPrototype(CopyrightOptions), v => this.Parse(Tag.Copyright, v, c => Tag.Copyright = c)},
-                {GetPrototype(DiscOptions), "non-negative (unsigned) integer", v => this.Parse(Tag.Disc, v, d => Tag.Disc = ParseUInt(v, "Disc"))},
+                {GetPrototype(DiscOptions), "non-negative (unsigned) integer", v => this.Parse(Tag.Disc, v, d => Tag.Disc = ParseUInt(d, "Disc"))},
                 {GetPrototype(DiscCountOptions), "non-negative (unsigned) integer", v => this.Parse(Tag.DiscCount, v, dc => Tag.DiscCount = ParseUInt(dc, "DiscCount"))},
                 {GetPrototype(GenresOptions), "comma-delimited list", v => this.Parse(Tag.Genres, v, g => Tag.Genres = ParseList(g))},
                 {GetPrototype(GroupingOptions), v => this.Parse(Tag.Grouping, v, g => Tag.Grouping = g)},
